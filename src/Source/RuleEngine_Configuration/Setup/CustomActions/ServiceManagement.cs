@@ -4,7 +4,6 @@ using System.Threading;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.IO;
-using Siemens.AltaLio.Sia.Engine.Configuration.Frontend;
 
 namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Siemens.AltaLio.Sia.Engine.Configuration.Frontend;
 
 namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
 {
