@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 
@@ -35,6 +36,21 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend.Tests
             }
             Assert.Contains("Service is NOT installed: Missing (missing in SCM and registry)", ReadLog());
             Assert.Contains("Service is NOT installed: ImagePathOnly (missing in SCM, but PRESENT in registry)", ReadLog());
+        }
+
+        [Fact]
+        public void XmlAttributeIsSetAndRead()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Configuration><Runtime Port=\"80\" /></Configuration>");
+
+            Assert.True(XMLHelper.SetAttribute(doc, "/Configuration/Runtime", "Port", "443"));
+            Assert.True(XMLHelper.SetAttribute(doc, "/Configuration/Runtime", "Edition", "PH"));
+            Assert.Equal("443", XMLHelper.GetAttribute(doc, "/Configuration/Runtime", "Port"));
+            Assert.Equal("PH", XMLHelper.GetAttribute(doc, "/Configuration/Runtime", "Edition"));
+
+            Assert.False(XMLHelper.SetAttribute(doc, "/Configuration/Missing", "Port", "443"));
+            Assert.Equal("", XMLHelper.GetAttribute(doc, "/Configuration/Missing", "Port"));
         }
     }
 }

@@ -82,7 +82,8 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend.Tests
 
         /// <summary>
         /// Lays out the DVD: the version.ini of the given folder, and a ConfigurationFrontend.exe that
-        /// records each call's arguments; Windows paths under Mono as DESIGN.md tells.
+        /// records each call's arguments. Under Mono a backslash is part of a file name, while Process.Start
+        /// turns it into a slash: hence the file WinCCUA_RT\media\version.ini and the symlink Prerequisites\AddOn.
         /// </summary>
         protected void Dvd(String iniFolder = "WinCCUA_RT", bool frontend = true)
         {
