@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Xml;
 using Microsoft.Win32;
 using Xunit;
@@ -16,8 +18,15 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend.Tests
             Assert.True(ServiceManagement.CheckServiceRunning("WCCILScsService"));
             ServiceManagement.RestartService("WCCILScsService", 5000);
             Assert.True(ServiceManagement.CheckServiceRunning("WCCILScsService"));
+
+            // The stop kills the image process: quoted path, a blank in a folder name, arguments
+            Registry.SetValue(Services + "WCCILScsService", "ImagePath", "\"C:/Program Files/Siemens/Trace Logger/HangingService.exe\" -service");
+            String image = Path.Combine(NewFolder(), "HangingService");
+            File.Copy("/bin/sleep", image);
+            Process hanging = Process.Start(image, "60");
             ServiceManagement.StopService("WCCILScsService", 5000);
             Assert.False(ServiceManagement.CheckServiceRunning("WCCILScsService"));
+            Assert.True(hanging.WaitForExit(5000));
         }
 
         [Fact]

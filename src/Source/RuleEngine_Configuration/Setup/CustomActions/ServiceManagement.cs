@@ -161,7 +161,7 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
                 {
                     // Remove leading and passing """ (always contained in the registred path)
                     // Get ONLY the first of the paths and argument within the ServiceClient ImagePath string
-                    ImagePath = Path.Trim(new char[] {'"'}).Split(new char[] {' '})[0];
+                    ImagePath = Path.StartsWith("\"") ? Path.Split(new char[] {'"'})[1] : Path.Split(new char[] {' '})[0];
 
                     if (ImagePath.Length == 0 || !ImagePath.Contains(":"))
                     {
@@ -174,7 +174,7 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
 
                         if (ImageName != "")
                         {
-                            foreach (Process proc in Process.GetProcessesByName(System.IO.Path.GetFileName(ImagePath)))
+                            foreach (Process proc in Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(ImagePath)))
                             {
                                 Log.WriteLine(String.Format("Stop service: Killing still running image process '{0}' (PID {1})",
                                     proc.ProcessName, proc.Id));
@@ -184,7 +184,7 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
                             }
 
                             // Get processes again and check/kill if still running
-                            foreach (Process proc in Process.GetProcessesByName(System.IO.Path.GetFileName(ImagePath)))
+                            foreach (Process proc in Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(ImagePath)))
                             {
                                 Log.WriteLine(String.Format("Still running after killing process: '{0}' (PID {1})",
                                     proc.ProcessName, proc.Id));
