@@ -148,8 +148,6 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
             // Get image file path from service registry ("HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services")
             // Remove leading and passing """ (always contained in the registred path)
             // Get ONLY the first of the possible paths and arguments (SafeLinker etc.) within the registered image path string
-
-            // Kill service image path EXE (if existent):
             string ImageName = "";
             bool Killed = false;
             string ImagePath = "";
