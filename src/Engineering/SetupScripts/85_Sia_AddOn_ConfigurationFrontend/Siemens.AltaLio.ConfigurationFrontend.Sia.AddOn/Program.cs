@@ -445,7 +445,7 @@ namespace Siemens.AltaLio.Sia.AddOn.ConfigurationFrontend
                         if (Installer.SiaEnvironment.BundleRelease.StartsWith("V17")) 
                         {
                             Log.WriteLine("Unified RT V17 is to be installed => Is major version upgrade.");
-                            IsVersionMajorUpdate = true;
+                            isVersionMajorUpdate = true;
                         }
                     }
                     
